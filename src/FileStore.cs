@@ -83,6 +83,7 @@ namespace CSPlatform.impl
                         //Clear data and construct a new store.
                         m_openCounter = 0;
                         deleteRecordStore();
+                        m_appIsolatedStorage = IsolatedStorageFile.GetUserStoreForApplication();
                         m_openCounter = 1;
                     }
                 }
@@ -466,8 +467,9 @@ namespace CSPlatform.impl
             if (m_usingInputStream)
             {
                 m_inputStream.Close();
-                // Opening in Open/Write mode places the writer at position 0.
+                // The writer goes on after the records already written.
                 m_outputStream = new BinaryWriter(m_appIsolatedStorage.OpenFile(m_resourcePath, FileMode.Open, FileAccess.Write));
+                m_outputStream.Seek(m_nextRecordOffset, SeekOrigin.Begin);
                 m_usingInputStream = false;
                 saveMetaData();
             }

@@ -48,7 +48,7 @@ namespace CSPlatform.impl
 			int ret = SUCCESS;
 			try
 			{
-				string path = System.IO.Path.Combine(m_resPath, storeName + "/");
+				string path = System.IO.Path.Combine(m_resPath, storeName + FILE_SUFFIX);
 				using (IsolatedStorageFile appStorage = IsolatedStorageFile.GetUserStoreForApplication())
 				{
 					if (!appStorage.FileExists(path))
