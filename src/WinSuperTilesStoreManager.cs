@@ -292,13 +292,13 @@ namespace CSPlatform.impl
 						            break;
 					            }
                                 filepath = Path.Combine(Path.Combine(m_mapsDirMap, folderName), fileName2);
-                                m_appIsolatedStorage.DeleteFile(Path.Combine(folderName, fileName2));
+                                m_appIsolatedStorage.DeleteFile(filepath);
 				            }
 				            if (!m_deleteStorageFlag){
 					            break;
 				            }
                             filepath = Path.Combine(m_mapsDirMap, folderName);
-                            m_appIsolatedStorage.DeleteDirectory(folderName);
+                            m_appIsolatedStorage.DeleteDirectory(filepath);
 			            }
                     }
                     catch (Exception)
