@@ -31,7 +31,7 @@ namespace CSPlatform
 			{
 				Contact c = new Contact();
 				c.setPhoneNumber( result.PhoneNumber);
-				c.setDisplayName("test");
+				c.setDisplayName(result.DisplayName);
 				m_callback.onContactPicked( c );
 				m_callback = null;
 			}
