@@ -11,16 +11,10 @@ namespace CSPlatform.Tests
     {
         private readonly AppSettingsStoreManager m_manager = new AppSettingsStoreManager();
 
-        private IStore OpenNew(string name)
-        {
-            m_manager.deleteRecordStore(name);
-            return m_manager.openRecordStore(name, true);
-        }
-
         [Fact]
         public void RecordsAreAddedReplacedAndRead()
         {
-            IStore store = OpenNew("settingsJob");
+            IStore store = OpenNew(m_manager, "settingsJob");
             Assert.Equal(0, store.addRecord(Bytes(1, 2, 3), 0, 3));
             Assert.Equal(0, store.addRecord(Bytes(0, 4, -4), 1, 2));
             Assert.Equal(0, store.setRecord(1, Bytes(9, 9, 9, 8), 1, 3));
@@ -35,7 +29,7 @@ namespace CSPlatform.Tests
         [Fact]
         public void SetRecordOnAMissingIdAddsNothing()
         {
-            IStore store = OpenNew("settingsSet");
+            IStore store = OpenNew(m_manager, "settingsSet");
             store.addRecord(Bytes(1), 0, 1);
             Assert.Equal(-1, store.setRecord(2, Bytes(2), 0, 1));
             Assert.Equal(1, store.getNumRecords());
@@ -45,7 +39,7 @@ namespace CSPlatform.Tests
         [Fact]
         public void AddRecordKeepsGapsAndStoresTheArrayForLengthZero()
         {
-            IStore store = OpenNew("settingsAdd");
+            IStore store = OpenNew(m_manager, "settingsAdd");
             store.addRecord(Bytes(1), 0, 1);
             store.addRecord(Bytes(2), 0, 1);
             store.addRecord(Bytes(3), 0, 1);
@@ -60,7 +54,7 @@ namespace CSPlatform.Tests
         [Fact]
         public void DeletedStoreIsGone()
         {
-            OpenNew("settingsDelete");
+            OpenNew(m_manager, "settingsDelete");
             Assert.Contains("settingsDelete", m_manager.listRecordStores());
             Assert.Equal(0, m_manager.isStoreExist("settingsDelete"));
             Assert.Equal(0, m_manager.deleteRecordStore("settingsDelete"));

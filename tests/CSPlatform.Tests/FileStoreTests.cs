@@ -21,8 +21,13 @@ namespace CSPlatform.Tests
 
         private IStore OpenNew(string name)
         {
-            m_manager.deleteRecordStore(name);
-            return m_manager.openRecordStore(name, true);
+            return OpenNew(m_manager, name);
+        }
+
+        internal static IStore OpenNew(IStoreManager manager, string name)
+        {
+            manager.deleteRecordStore(name);
+            return manager.openRecordStore(name, true);
         }
 
         [Fact]
