@@ -153,19 +153,21 @@ namespace CSPlatform.impl
                         {
                             recordsBuffer[i] = getRecord(i);
                         }
-                        closeRecordStore();
+                        // The store stays open and registered in the manager while its files are
+                        // rebuilt, and the open count is kept.
+                        int openCounter = m_openCounter;
+                        m_openCounter = 0;
                         deleteRecordStore();
-                        // Reopening sets the counter back to 1, even if callers had opened the
-                        // store more than once before.
                         init(m_name, true, m_FileStoreManager);
+                        m_openCounter = openCounter;
                         for (i = 1; i < recordIndex; i++)
                         {
-                            addRecord(recordsBuffer[i], 0, recordsBuffer[i].Length);
+                            addRecord(recordsBuffer[i], 0, recordsBuffer[i] == null ? 0 : recordsBuffer[i].Length);
                         }
                         addRecord(data, offset, length);
                         for (i = recordIndex + 1; i <= recordsBuffer.Length - 1; i++)
                         {
-                            addRecord(recordsBuffer[i], 0, recordsBuffer[i].Length);
+                            addRecord(recordsBuffer[i], 0, recordsBuffer[i] == null ? 0 : recordsBuffer[i].Length);
                         }
                     }
                     else

@@ -59,12 +59,14 @@ namespace CSPlatform.Tests
             store.addRecord(Bytes(1, 1, 1), 0, 3);
             store.addRecord(Bytes(2, 2), 0, 2);
             store.addRecord(Bytes(3), 0, 1);
+            store.addRecord(null, 0, 0);
             Assert.Equal(0, store.setRecord(2, Bytes(0, 5, 5, 5, 5), 1, 4));
             Assert.Equal(Bytes(1, 1, 1), store.getRecord(1));
             Assert.Equal(Bytes(5, 5, 5, 5), store.getRecord(2));
             Assert.Equal(Bytes(3), store.getRecord(3));
-            Assert.Equal(3, store.getNumRecords());
-            Assert.Equal(-2, store.setRecord(4, Bytes(6), 0, 1));
+            Assert.Null(store.getRecord(4));
+            Assert.Equal(4, store.getNumRecords());
+            Assert.Equal(-2, store.setRecord(5, Bytes(6), 0, 1));
             Assert.Equal(0, store.closeRecordStore());
         }
 
@@ -99,14 +101,17 @@ namespace CSPlatform.Tests
         }
 
         [Fact]
-        public void TwoOpensShareTheStoreAndNeedTwoCloses()
+        public void OpensShareTheStoreAcrossARebuildAndEachNeedsAClose()
         {
             IStore first = OpenNew("shared");
             IStore second = m_manager.openRecordStore("shared", false);
             Assert.Same(first, second);
             first.addRecord(Bytes(7, 7), 0, 2);
+            Assert.Equal(0, first.setRecord(1, Bytes(8), 0, 1));
+            Assert.Same(first, m_manager.openRecordStore("shared", false));
             Assert.Equal(0, first.closeRecordStore());
-            Assert.Equal(Bytes(7, 7), second.getRecord(1));
+            Assert.Equal(0, first.closeRecordStore());
+            Assert.Equal(Bytes(8), second.getRecord(1));
             Assert.Equal(0, second.closeRecordStore());
             Assert.Null(second.getRecord(1));
         }
