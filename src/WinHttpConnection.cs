@@ -172,7 +172,7 @@ namespace CSPlatform.impl
         /// <summary>
         /// Blocks until the response arrives, so it is refused on the UI thread, where the wait
         /// would stall the interface. A second call returns a new wrapper over the same stream. If
-        /// the callback failed, the stream is null and a wrapper over null is returned.
+        /// the callback got no response, this throws.
         /// </summary>
         public virtual InputStream openInputStream()
         {
@@ -208,6 +208,10 @@ namespace CSPlatform.impl
                 else
                 {
                     m_callbackReceivedEvent.WaitOne();
+                }
+                if (m_responseStream == null)
+                {
+                    throw new System.IO.IOException("Connection failed");
                 }
                 return new InputStream(m_responseStream);
             }
@@ -253,6 +257,10 @@ namespace CSPlatform.impl
                 {
                     m_callbackReceivedEvent.WaitOne();
                 }
+                if (m_requestStream == null)
+                {
+                    throw new System.IO.IOException("Connection failed");
+                }
                 return new OutputStream(m_requestStream);
             }
             catch (WebException)
@@ -262,7 +270,7 @@ namespace CSPlatform.impl
         }
 
         /// <summary>
-        /// Runs on a network thread. Errors are swallowed, and the stream stays null. The finally
+        /// Runs on a network thread. Errors leave the stream null; the opener throws. The finally
         /// block always clears the pending marker and releases the waiter, so the opener never
         /// hangs on an exception.
         /// </summary>
@@ -292,13 +300,18 @@ namespace CSPlatform.impl
             WinHttpConnection me = (WinHttpConnection)asyncResult.AsyncState;
             try
             {
-                // EndGetResponse throws on HTTP error statuses, which leaves m_response null, so
-                // getResponseCode then throws "Connection failed".
+                // EndGetResponse throws on HTTP error statuses; the response comes with the
+                // exception, so its status and body are kept.
                 me.m_response = (HttpWebResponse)me.m_request.EndGetResponse(asyncResult);
                 me.m_responseStream = me.m_response.GetResponseStream();
             }
-            catch (WebException)
+            catch (WebException e)
             {
+                me.m_response = (HttpWebResponse)e.Response;
+                if (me.m_response != null)
+                {
+                    me.m_responseStream = me.m_response.GetResponseStream();
+                }
             }
             catch (System.Exception)
             {

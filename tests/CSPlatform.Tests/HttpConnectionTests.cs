@@ -89,10 +89,14 @@ namespace CSPlatform.Tests
         }
 
         [Fact]
-        public void AnErrorStatusOrABadUrlMakesGetResponseCodeThrow()
+        public void AnErrorStatusIsReadButABadUrlOrNoServerThrows()
         {
-            Assert.Throws<IOException>(() => new WinHttpConnection(m_url + "missing", 0, false).getResponseCode());
+            WinHttpConnection missing = new WinHttpConnection(m_url + "missing", 0, false);
+            Assert.Equal(404, missing.getResponseCode());
+            Assert.Equal("GET|||", ReadAll(missing.openInputStream()));
             Assert.Throws<IOException>(() => new WinHttpConnection("not a url", 0, false).getResponseCode());
+            m_listener.Close();
+            Assert.Throws<IOException>(() => new WinHttpConnection(m_url, 0, false).openInputStream());
         }
 
         [Fact]
