@@ -13,9 +13,9 @@ namespace CSPlatform
 	{
 
 		/// <summary>
-		/// The task is static and shared; each new instance adds another Completed handler to it.
+		/// Each page has its own task, so a result reaches only the page that asked for it.
 		/// </summary>
-		private static readonly PhoneNumberChooserTask m_contacts = new PhoneNumberChooserTask();
+		private readonly PhoneNumberChooserTask m_contacts = new PhoneNumberChooserTask();
 
 		private volatile bool m_pendingRequest;
 		private IContactPickerCallback m_callback;
@@ -27,7 +27,8 @@ namespace CSPlatform
 
 		private void OnPhoneNumberResult(object sender, PhoneNumberResult result)
 		{
-			if (m_callback != null)
+			// A cancelled or failed choice picks no contact.
+			if (m_callback != null && result.TaskResult == TaskResult.OK)
 			{
 				Contact c = new Contact();
 				c.setPhoneNumber( result.PhoneNumber);

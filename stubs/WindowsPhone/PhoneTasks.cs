@@ -19,6 +19,7 @@ namespace Microsoft.Phone.Tasks
             {
                 string line = Console.In.ReadLine();
                 PhoneNumberResult result = new PhoneNumberResult();
+                result.TaskResult = string.IsNullOrEmpty(line) ? TaskResult.Cancel : TaskResult.OK;
                 if (!string.IsNullOrEmpty(line))
                 {
                     int comma = line.IndexOf(',');
@@ -30,7 +31,19 @@ namespace Microsoft.Phone.Tasks
         }
     }
 
-    public class PhoneNumberResult : EventArgs
+    public enum TaskResult
+    {
+        None,
+        OK,
+        Cancel
+    }
+
+    public class TaskEventArgs : EventArgs
+    {
+        public TaskResult TaskResult { get; set; }
+    }
+
+    public class PhoneNumberResult : TaskEventArgs
     {
         public string PhoneNumber { get; set; }
 

@@ -37,9 +37,9 @@ namespace CSPlatform.Tests
         }
 
         [Fact]
-        public void OneRequestAtATimeAndACancelHasNoNumber()
+        public void OneRequestAtATimeAndACancelPicksNothing()
         {
-            Console.SetIn(new StringReader("A,1\n\n"));
+            Console.SetIn(new StringReader("A,1\n\nB,2\n"));
             ManualResetEventSlim hold = new ManualResetEventSlim();
             Deployment.Current.Dispatcher.BeginInvoke(() => hold.Wait(5000));
             try
@@ -55,7 +55,12 @@ namespace CSPlatform.Tests
             Assert.Equal("1", Picked().getPhoneNumber());
 
             Assert.True(m_observer.pick_contact(this));
-            Assert.Null(Picked().getPhoneNumber());
+            ManualResetEventSlim cancelled = new ManualResetEventSlim();
+            Deployment.Current.Dispatcher.BeginInvoke(cancelled.Set);
+            Assert.True(cancelled.Wait(5000));
+            Assert.False(m_picked.Task.IsCompleted);
+            Assert.True(m_observer.pick_contact(this));
+            Assert.Equal("2", Picked().getPhoneNumber());
         }
     }
 }
