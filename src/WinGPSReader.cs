@@ -69,6 +69,8 @@ namespace CSPlatform.impl
 		{
 			if (m_watcher != null)
 			{
+				m_watcher.Stop();
+				m_watcher.Dispose();
 				m_watcher = null;
 			}
 			m_status = NO_GPS;

@@ -1,5 +1,6 @@
 // Stands in for the Windows Phone runtime: the location service. Start() replays the track file
-// that the environment variable LOCATION_TRACK names, one fix a line:
+// that the environment variable LOCATION_TRACK names, one fix a line, a fifth of a second apart,
+// until Stop():
 // timestamp,latitude,longitude,altitude,horizontalAccuracy,verticalAccuracy,speed,course
 using System;
 using System.Globalization;
@@ -64,8 +65,10 @@ namespace System.Device.Location
         public GeoPositionStatus Status { get; private set; }
     }
 
-    public class GeoCoordinateWatcher
+    public class GeoCoordinateWatcher : IDisposable
     {
+        private volatile bool m_stopped;
+
         public GeoCoordinateWatcher(GeoPositionAccuracy desiredAccuracy)
         {
         }
@@ -80,6 +83,16 @@ namespace System.Device.Location
             new Thread(() => Replay(track)) { IsBackground = true }.Start();
         }
 
+        public void Stop()
+        {
+            m_stopped = true;
+        }
+
+        public void Dispose()
+        {
+            Stop();
+        }
+
         private void Replay(string track)
         {
             SetStatus(GeoPositionStatus.Initializing);
@@ -91,6 +104,10 @@ namespace System.Device.Location
             SetStatus(GeoPositionStatus.Ready);
             foreach (string line in File.ReadAllLines(track))
             {
+                if (m_stopped)
+                {
+                    return;
+                }
                 string[] f = line.Split(',');
                 GeoCoordinate coordinate = new GeoCoordinate
                 {
@@ -108,6 +125,7 @@ namespace System.Device.Location
                     Timestamp = DateTimeOffset.Parse(f[0], CultureInfo.InvariantCulture)
                 };
                 PositionChanged?.Invoke(this, new GeoPositionChangedEventArgs<GeoCoordinate>(position));
+                Thread.Sleep(200);
             }
         }
 

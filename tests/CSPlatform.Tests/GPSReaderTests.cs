@@ -63,13 +63,15 @@ namespace CSPlatform.Tests
         }
 
         [Fact]
-        public void StatusIsActiveFromStartUntilStop()
+        public void StatusIsActiveAndFixesArriveFromStartUntilStop()
         {
-            WinGPSReader reader = Start("2026-05-01T10:05:30+00:00,1,2,3,10,10,0,0");
+            WinGPSReader reader = Start("2026-05-01T10:05:30+00:00,1,2,3,10,10,0,0", "2026-05-01T10:05:31+00:00,1,2,3,10,10,0,0");
             Read(reader, 1);
             Assert.Equal(1, reader.getStatus());
             reader.stop();
             Assert.Equal(0, reader.getStatus());
+            Thread.Sleep(600);
+            Assert.Equal(1, reader.getGPSData(new GPSPacket()));
 
             Environment.SetEnvironmentVariable("LOCATION_TRACK", TRACK + ".missing");
             reader = new WinGPSReader();
