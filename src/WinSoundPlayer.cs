@@ -60,7 +60,8 @@ namespace CSPlatform.impl
 				InputStream soundIS = this.m_dataProvider.getSoundAsStream(soundNames[i]);
 				if (soundIS == null)
 				{
-					// we dont have this file - stop here
+					// we dont have this file - stop here, and release the temporary file unplayed
+					m_mediaElement_MediaEnded(null, null);
 					return true;
 				}
 				// available() is taken as the whole clip size, and a single read is expected to
@@ -71,6 +72,7 @@ namespace CSPlatform.impl
 
 				// write the sound to temp file
 				m_tmpFileStream.Write(buff, 0, buff.Length);
+				soundIS.close();
 			}
 			// end our work on this file
 			m_tmpFileStream.Flush();
@@ -86,7 +88,8 @@ namespace CSPlatform.impl
 			{
 				PhoneApplicationFrame rootFrame = (PhoneApplicationFrame)Application.Current.RootVisual;
 				PhoneApplicationPage mainPage = (PhoneApplicationPage)rootFrame.Content;
-				// regester to disposal event
+				// regester to disposal event, once
+				mainPage.Unloaded -= this.page_unLoaded;
 				mainPage.Unloaded += this.page_unLoaded;
 				m_mediaElement = (MediaElement)mainPage.FindName("media");
 				m_mediaElement.MediaEnded += this.m_mediaElement_MediaEnded;
@@ -116,6 +119,8 @@ namespace CSPlatform.impl
 					if (m_mediaElement != null)
 					{
 						m_mediaElement.Volume = 0;
+						// The muted sound is released, so a later play can replace the temporary file.
+						m_mediaElement_MediaEnded(null, null);
 					}
 				});
 				// Clearing m_playing lets play start again once the player is reactivated.
@@ -143,8 +148,8 @@ namespace CSPlatform.impl
 		}
 
 		/// <summary>
-		/// Shared cleanup for end, failure and page unload. The null checks make repeated calls
-		/// harmless.
+		/// Shared cleanup for end, failure, page unload, deactivation and a missing clip. The null
+		/// checks make repeated calls harmless.
 		/// </summary>
 		public void m_mediaElement_MediaEnded(object sender, RoutedEventArgs e)
 		{

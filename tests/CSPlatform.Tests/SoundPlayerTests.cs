@@ -93,6 +93,7 @@ namespace CSPlatform.Tests
             Assert.True(queued.Wait(5000));
             Assert.True(m_player.canPlay());
             Assert.Equal(0, Media().Volume);
+            Assert.Equal(new byte[] { 1, 2, 3 }, TemporaryFile());
         }
     }
 }
