@@ -69,7 +69,6 @@ namespace CSPlatform.impl
 		{
 			if (m_watcher != null)
 			{
-				m_watcher.Stop();
 				m_watcher.Dispose();
 				m_watcher = null;
 			}

@@ -1,6 +1,6 @@
 // Stands in for the Windows Phone runtime: the location service. Start() replays the track file
 // that the environment variable LOCATION_TRACK names, one fix a line, a fifth of a second apart,
-// until Stop():
+// until the watcher is disposed:
 // timestamp,latitude,longitude,altitude,horizontalAccuracy,verticalAccuracy,speed,course
 using System;
 using System.Globalization;
@@ -83,14 +83,9 @@ namespace System.Device.Location
             new Thread(() => Replay(track)) { IsBackground = true }.Start();
         }
 
-        public void Stop()
-        {
-            m_stopped = true;
-        }
-
         public void Dispose()
         {
-            Stop();
+            m_stopped = true;
         }
 
         private void Replay(string track)

@@ -18,10 +18,10 @@ namespace Microsoft.Phone.Tasks
             Deployment.Current.Dispatcher.BeginInvoke(delegate()
             {
                 string line = Console.In.ReadLine();
-                PhoneNumberResult result = new PhoneNumberResult();
-                result.TaskResult = string.IsNullOrEmpty(line) ? TaskResult.Cancel : TaskResult.OK;
+                PhoneNumberResult result = new PhoneNumberResult { TaskResult = TaskResult.Cancel };
                 if (!string.IsNullOrEmpty(line))
                 {
+                    result.TaskResult = TaskResult.OK;
                     int comma = line.IndexOf(',');
                     result.DisplayName = comma < 0 ? null : line.Substring(0, comma);
                     result.PhoneNumber = line.Substring(comma + 1);
