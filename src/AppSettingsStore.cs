@@ -32,7 +32,6 @@ namespace CSPlatform.impl
 		{
 			m_isolatedSettings = recordStore;
 			m_name = name;
-			return;
 		}
 
 		/// <summary>
@@ -111,11 +110,10 @@ namespace CSPlatform.impl
 					ret = SOURCE_NOT_FOUND;
 				}
 			}
-			catch (IsolatedStorageException e)
+			catch (IsolatedStorageException)
 			{
 				// A failure while saving returns -3 rather than -2.
 				ret = COMMITTING_PROBLEM;
-				e.GetType();
 			}
 			catch (Exception e)
 			{

@@ -63,62 +63,54 @@ namespace CSPlatform.impl
             m_resourcePath = Path.Combine(fm.getResourcePath(), name + ".bin");
 
 
-            try
+            m_appIsolatedStorage = IsolatedStorageFile.GetUserStoreForApplication();
+            m_FileStoreManager = fm;
+            m_openCounter = 1;
+            bool isStoreExist = m_appIsolatedStorage.FileExists(m_metaPath);
+            bool success = true;
+            if (isStoreExist)
             {
-                m_appIsolatedStorage = IsolatedStorageFile.GetUserStoreForApplication();
-                m_FileStoreManager = fm;
-                m_openCounter = 1;
-                bool isStoreExist = m_appIsolatedStorage.FileExists(m_metaPath);
-                bool success = true;
-                if (isStoreExist)
+                success = loadMetaData();
+                if (success)
                 {
-                    success = loadMetaData();
-                    if (success)
-                    {
-                        m_inputStream = new BinaryReader(m_appIsolatedStorage.OpenFile(m_resourcePath, FileMode.Open, FileAccess.Read));
-                        m_usingInputStream = true;
-                    }
-                    else
-                    {
-                        //Clear data and construct a new store.
-                        m_openCounter = 0;
-                        deleteRecordStore();
-                        m_appIsolatedStorage = IsolatedStorageFile.GetUserStoreForApplication();
-                        m_openCounter = 1;
-                    }
+                    m_inputStream = new BinaryReader(m_appIsolatedStorage.OpenFile(m_resourcePath, FileMode.Open, FileAccess.Read));
+                    m_usingInputStream = true;
                 }
-                if (!isStoreExist || !success)
+                else
                 {
-                    if (createIfNecessary)
-                    {
-                        if (!m_appIsolatedStorage.DirectoryExists(fm.getResourcePath()))
-                        {
-                            m_appIsolatedStorage.CreateDirectory(fm.getResourcePath());
-                        }
-                        IsolatedStorageFileStream fileIn = m_appIsolatedStorage.CreateFile(m_metaPath);
-                        fileIn.Close();
-                        fileIn = m_appIsolatedStorage.CreateFile(m_resourcePath);
-                        fileIn.Close();
-                        //set meta data
-                        m_numOfRecords = 0;
-                        // Slot 0 is reserved, so the table needs room for count + 1 entries.
-                        m_indexArray = new long[ARRAY_SIZE];
-                        m_indexArray[0] = 0;
-                        m_nextRecordOffset = 0;
-                        saveMetaData();
-                        m_outputStream = new BinaryWriter(m_appIsolatedStorage.OpenFile(m_resourcePath, FileMode.Open, FileAccess.Write));
-                    }
-                    else
-                    {
-                        m_appIsolatedStorage.Dispose();
-                        throw new Exception("Store doesnt exist");
-                    }
+                    //Clear data and construct a new store.
+                    m_openCounter = 0;
+                    deleteRecordStore();
+                    m_appIsolatedStorage = IsolatedStorageFile.GetUserStoreForApplication();
+                    m_openCounter = 1;
                 }
             }
-            catch (Exception e)
+            if (!isStoreExist || !success)
             {
-                e.GetType();
-                throw;
+                if (createIfNecessary)
+                {
+                    if (!m_appIsolatedStorage.DirectoryExists(fm.getResourcePath()))
+                    {
+                        m_appIsolatedStorage.CreateDirectory(fm.getResourcePath());
+                    }
+                    IsolatedStorageFileStream fileIn = m_appIsolatedStorage.CreateFile(m_metaPath);
+                    fileIn.Close();
+                    fileIn = m_appIsolatedStorage.CreateFile(m_resourcePath);
+                    fileIn.Close();
+                    //set meta data
+                    m_numOfRecords = 0;
+                    // Slot 0 is reserved, so the table needs room for count + 1 entries.
+                    m_indexArray = new long[ARRAY_SIZE];
+                    m_indexArray[0] = 0;
+                    m_nextRecordOffset = 0;
+                    saveMetaData();
+                    m_outputStream = new BinaryWriter(m_appIsolatedStorage.OpenFile(m_resourcePath, FileMode.Open, FileAccess.Write));
+                }
+                else
+                {
+                    m_appIsolatedStorage.Dispose();
+                    throw new Exception("Store doesnt exist");
+                }
             }
         }
 
@@ -337,7 +329,7 @@ namespace CSPlatform.impl
                             // The position is set from the start of the file each time, because
                             // reads and earlier seeks leave it elsewhere.
                             m_inputStream.BaseStream.Position = 0;
-                            m_inputStream.BaseStream.Position += (long)offset;
+                            m_inputStream.BaseStream.Position += offset;
                             buf = new byte[length];
                             m_inputStream.Read(buf, 0, length);
                             if (buf != null)
@@ -445,10 +437,9 @@ namespace CSPlatform.impl
 
                 fIn.Close();
             }
-            catch (Exception e)
+            catch (Exception)
             {
                 Logger.error("FileStore.loadMetaData: failed to load " + m_name + " data");
-                e.GetType();
                 if (fIn != null)
                 {
                     fIn.Close();

@@ -33,7 +33,6 @@ namespace CSPlatform.impl
 		{
 			m_dataProvider = dataProvider;
 			m_active = true;
-			return;
 		}
 
 		public bool play(int[] soundNames, int numSounds, int timing)
@@ -97,7 +96,7 @@ namespace CSPlatform.impl
 				m_mediaElement.AutoPlay = true;
 
 				// Volume 0–100 maps to 0.0–1.0, so 75 becomes 0.75.
-				m_mediaElement.Volume = (double)(m_volume / 100f);
+				m_mediaElement.Volume = m_volume / 100f;
 				m_mediaElement.SetSource(m_tmpFileStream);
 			});
 
