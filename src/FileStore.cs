@@ -60,7 +60,7 @@ namespace CSPlatform.impl
 
             m_name = name;
             m_metaPath = Path.Combine(fm.getResourcePath(), name + META_SUFFIX);
-            m_resourcePath = Path.Combine(fm.getResourcePath(), name + ".bin");
+            m_resourcePath = Path.Combine(fm.getResourcePath(), name + FileStoreManager.FILE_SUFFIX);
 
 
             m_appIsolatedStorage = IsolatedStorageFile.GetUserStoreForApplication();

@@ -137,7 +137,7 @@ namespace CSPlatform.impl
 			try
 			{
 				// The returned names include the .bin suffix and no directory.
-				string path = System.IO.Path.Combine(m_resPath, "*.bin");
+				string path = System.IO.Path.Combine(m_resPath, "*" + FILE_SUFFIX);
 				using (IsolatedStorageFile appStorage = IsolatedStorageFile.GetUserStoreForApplication())
 				{
 					files = appStorage.GetFileNames(path);

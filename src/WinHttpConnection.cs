@@ -20,11 +20,11 @@ namespace CSPlatform.impl
         /// false here.
         /// </summary>
         private const int TIMEOUT = 10000;
-        private static readonly string CONTENT_TYPE_HEADER = "Content-Type";
-        private static readonly string ACCEPT_HEADER = "Accept";
-        private static readonly string USER_AGENT_HEADER = "User-Agent";
-        private static readonly string CONTENT_LENGTH_HEADER = "Content-Length";
-        private static readonly string GET_METHOD = "GET";
+        private const string CONTENT_TYPE_HEADER = "Content-Type";
+        private const string ACCEPT_HEADER = "Accept";
+        private const string USER_AGENT_HEADER = "User-Agent";
+        private const string CONTENT_LENGTH_HEADER = "Content-Length";
+        private const string GET_METHOD = "GET";
 
         private ManualResetEvent m_callbackReceivedEvent;
         private HttpWebRequest m_request;
@@ -123,17 +123,17 @@ namespace CSPlatform.impl
                 // through the headers collection.
                 switch (key)
                 {
-                    case "User-Agent":    
-                    case "Content-Length":
+                    case USER_AGENT_HEADER:
+                    case CONTENT_LENGTH_HEADER:
                         break;
-                    case "Content-Type":
+                    case CONTENT_TYPE_HEADER:
                         if (GET_METHOD.Equals(m_request.Method))
                         {
                             break;
                         }
                         m_request.ContentType = value;
                         break;
-                    case "Accept":
+                    case ACCEPT_HEADER:
                         m_request.Accept = value;
                         break;
                     default:
