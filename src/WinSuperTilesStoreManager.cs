@@ -21,7 +21,7 @@ namespace CSPlatform.impl
         private static String FILE_SEPARATOR = "/";
         private static int VERSION = 0;
         private bool m_deleteStorageFlag = false;
-        private string m_mapsDirMap;
+        private string m_mapsDirPath;
         private string m_appDirPath;
         private IsolatedStorageFile m_appIsolatedStorage;
 
@@ -34,7 +34,7 @@ namespace CSPlatform.impl
         {
             m_appDirPath = appDirPath;
             // The trailing separator lets file names be appended straight onto this path.
-            m_mapsDirMap = appDirPath + WinSuperTilesStoreManager.MAP_STORAGE_DIR + FILE_SEPARATOR;
+            m_mapsDirPath = appDirPath + WinSuperTilesStoreManager.MAP_STORAGE_DIR + FILE_SEPARATOR;
             m_appIsolatedStorage = IsolatedStorageFile.GetUserStoreForApplication();
             // The app folder is created first, because the maps folder is nested inside it.
             if (!m_appIsolatedStorage.DirectoryExists(m_appDirPath))
@@ -55,7 +55,7 @@ namespace CSPlatform.impl
 	    public bool writeSuperTile(SuperTile superTile)
 	    {
                
-            IsolatedStorageFileStream filein = null;
+            IsolatedStorageFileStream fileOut = null;
                 DataOutputStream dos = null;
                 try
                 {
@@ -86,14 +86,14 @@ namespace CSPlatform.impl
                     {
                         m_appIsolatedStorage.IncreaseQuotaTo(m_appIsolatedStorage.Quota + SuperFileSize);
                     }
-                    string filepath = Path.Combine(m_mapsDirMap, fileName);
+                    string filepath = Path.Combine(m_mapsDirPath, fileName);
                     // CreateFile replaces any existing file for the same tile id, so a rewrite
                     // overwrites the old tile.
-                    filein = m_appIsolatedStorage.CreateFile(filepath);
-                    filein.Write(barray, 0, barray.Length);
-                    filein.Flush();
-                    filein.Close();
-                    filein = null;
+                    fileOut = m_appIsolatedStorage.CreateFile(filepath);
+                    fileOut.Write(barray, 0, barray.Length);
+                    fileOut.Flush();
+                    fileOut.Close();
+                    fileOut = null;
                     return true;
                 }
                 catch (Exception)
@@ -110,11 +110,11 @@ namespace CSPlatform.impl
                     {
                     }
                 }
-                if (filein != null)
+                if (fileOut != null)
                 {
                     try
                     {
-                        filein.Close();
+                        fileOut.Close();
                     }
                     catch (Exception)
                     {
@@ -145,7 +145,7 @@ namespace CSPlatform.impl
                     {
                         String tileIndexString = "" + SuperTileId;
                         String fileName = tileIndexString + FILE_EXT;
-                        string filepath = Path.Combine(m_mapsDirMap, fileName);
+                        string filepath = Path.Combine(m_mapsDirPath, fileName);
                         din = new DataInputStream(
                             new InputStream(m_appIsolatedStorage.OpenFile(filepath, FileMode.Open, FileAccess.Read)));
 
@@ -203,7 +203,7 @@ namespace CSPlatform.impl
                 try 
 		        {
                         
-                        string filepath = Path.Combine(m_mapsDirMap, fileName);
+                        string filepath = Path.Combine(m_mapsDirPath, fileName);
                         m_appIsolatedStorage.DeleteFile(filepath);
 			    return true;
 		        } 
@@ -261,14 +261,14 @@ namespace CSPlatform.impl
                     try
                     {
                         string filepath;
-                        if (!m_appIsolatedStorage.DirectoryExists(m_mapsDirMap))
+                        if (!m_appIsolatedStorage.DirectoryExists(m_mapsDirPath))
                         {
                         
                             return superTileDataFileDeleted;
                         }
                         // This second sweep removes any leftover files and subfolders that the
                         // list did not cover. Failures here are swallowed.
-                        filepath = Path.Combine(m_mapsDirMap, "*.*");
+                        filepath = Path.Combine(m_mapsDirPath, "*.*");
                         string[] fileNames = m_appIsolatedStorage.GetFileNames(filepath);
                         foreach (string s in fileNames)
 			            {
@@ -277,27 +277,27 @@ namespace CSPlatform.impl
 				            }
                             if (m_deleteStorageFlag)
                             {
-                                m_appIsolatedStorage.DeleteFile(Path.Combine(m_mapsDirMap, s));
+                                m_appIsolatedStorage.DeleteFile(Path.Combine(m_mapsDirPath, s));
                             }
 			            }
-			            filepath = Path.Combine(m_mapsDirMap, "*");
+			            filepath = Path.Combine(m_mapsDirPath, "*");
 			            String[] folderNames = m_appIsolatedStorage.GetDirectoryNames(filepath);
 			            foreach (String folderName in folderNames)
 			            {
-                            filepath = Path.Combine(Path.Combine(m_mapsDirMap, folderName), "*.*");
-                            String[] fileNames2 = m_appIsolatedStorage.GetFileNames(filepath);
-				            foreach (String fileName2 in fileNames2)
+                            filepath = Path.Combine(Path.Combine(m_mapsDirPath, folderName), "*.*");
+                            String[] folderFileNames = m_appIsolatedStorage.GetFileNames(filepath);
+				            foreach (String folderFileName in folderFileNames)
                             {
 					            if (!m_deleteStorageFlag){
 						            break;
 					            }
-                                filepath = Path.Combine(Path.Combine(m_mapsDirMap, folderName), fileName2);
+                                filepath = Path.Combine(Path.Combine(m_mapsDirPath, folderName), folderFileName);
                                 m_appIsolatedStorage.DeleteFile(filepath);
 				            }
 				            if (!m_deleteStorageFlag){
 					            break;
 				            }
-                            filepath = Path.Combine(m_mapsDirMap, folderName);
+                            filepath = Path.Combine(m_mapsDirPath, folderName);
                             m_appIsolatedStorage.DeleteDirectory(filepath);
 			            }
                     }
@@ -317,9 +317,8 @@ namespace CSPlatform.impl
 	    /// </summary>
 	    public bool writeSuperTilesStorageData(StoredSuperTileData tail,  long storageSizeInBytes,  int numSuperTiles)
 	    {
-		    String fileName = DATA_FILE_NAME;
 		    DataOutputStream dos = null;
-		    IsolatedStorageFileStream filein = null;
+		    IsolatedStorageFileStream fileOut = null;
                     try
                     {
                         ByteArrayOutputStream bos = new ByteArrayOutputStream();
@@ -348,12 +347,12 @@ namespace CSPlatform.impl
                         dos.close();
                         dos = null;
 
-                        string filepath = Path.Combine(m_mapsDirMap, fileName);
-                        filein = m_appIsolatedStorage.CreateFile(filepath);
-                        filein.Write(barray, 0, barray.Length);
-                        filein.Flush();
-                        filein.Close();
-                        filein = null;
+                        string filepath = Path.Combine(m_mapsDirPath, DATA_FILE_NAME);
+                        fileOut = m_appIsolatedStorage.CreateFile(filepath);
+                        fileOut.Write(barray, 0, barray.Length);
+                        fileOut.Flush();
+                        fileOut.Close();
+                        fileOut = null;
 
                         return true;
                     }
@@ -371,11 +370,11 @@ namespace CSPlatform.impl
                         {
                         }
                     }
-                    if (filein != null)
+                    if (fileOut != null)
                     {
                         try
                         {
-                            filein.Close();
+                            fileOut.Close();
                         }
                         catch (Exception)
                         {
@@ -393,12 +392,11 @@ namespace CSPlatform.impl
 	    {
 		    DataInputStream din = null;
 		    DataInputStream dis = null;
-		    String fileName = DATA_FILE_NAME;
 			    storeHashToFill.clear();
 			    cellArrayForTailAndHead[0] = cellArrayForTailAndHead[1] = null;
                     try
                     {
-                        string filepath = Path.Combine(m_mapsDirMap, fileName);
+                        string filepath = Path.Combine(m_mapsDirPath, DATA_FILE_NAME);
                         if (!m_appIsolatedStorage.FileExists(filepath))
                         {
                             return -1;
@@ -418,7 +416,7 @@ namespace CSPlatform.impl
                         dis = new DataInputStream(bis);
 
                         // The version is read only to advance the stream and is not checked.
-                        int fileVersionFromFile = dis.readInt();
+                        dis.readInt();
                         long storageSizeInBytes = dis.readLong();
                         int numSuperTiles = dis.readInt();
                         StoredSuperTileData currCell = null;
@@ -475,10 +473,9 @@ namespace CSPlatform.impl
 	    }
 
 	    public bool deleteSuperTilesStorageData(){
-		    String fileName = DATA_FILE_NAME;
                     try
                     {
-                        string filepath = Path.Combine(m_mapsDirMap, fileName);
+                        string filepath = Path.Combine(m_mapsDirPath, DATA_FILE_NAME);
                         if (m_appIsolatedStorage.FileExists(filepath))
                         {
                             m_appIsolatedStorage.DeleteFile(filepath);
