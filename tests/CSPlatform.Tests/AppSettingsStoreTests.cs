@@ -14,7 +14,7 @@ namespace CSPlatform.Tests
         [Fact]
         public void RecordsAreAddedReplacedAndRead()
         {
-            IStore store = OpenNew(m_manager, "settingsJob");
+            IStore store = OpenNew(m_manager, "settingsRecords");
             Assert.Equal(0, store.addRecord(Bytes(1, 2, 3), 0, 3));
             Assert.Equal(0, store.addRecord(Bytes(0, 4, -4), 1, 2));
             Assert.Equal(0, store.setRecord(1, Bytes(9, 9, 9, 8), 1, 3));

@@ -33,7 +33,7 @@ namespace CSPlatform.Tests
         [Fact]
         public void RecordsAreKeptAcrossCloseAndReopen()
         {
-            IStore store = OpenNew("job");
+            IStore store = OpenNew("kept");
             Assert.Equal(0, store.addRecord(Bytes(1, 2, 3), 0, 3));
             Assert.Equal(0, store.addRecord(Bytes(9, 8, 7, 6, -5), 1, 4));
             Assert.Equal(Bytes(1, 2, 3), store.getRecord(1));
@@ -43,7 +43,7 @@ namespace CSPlatform.Tests
             Assert.Equal(2, store.getNumRecords());
             Assert.Equal(0, store.closeRecordStore());
 
-            store = m_manager.openRecordStore("job", false);
+            store = m_manager.openRecordStore("kept", false);
             Assert.Equal(0, store.addRecord(Bytes(42), 0, 1));
             Assert.Equal(Bytes(1, 2, 3), store.getRecord(1));
             Assert.Equal(Bytes(8, 7, 6, -5), store.getRecord(2));
